@@ -215,7 +215,7 @@ namespace OxyTest
         public uint ulP184_COpHours { get; set; }       // 4
         public ushort usReserve { get; set; }           // 2
         public byte ucPumpState { get; set; }           // 1
-        public byte BcsCode { get; set; }               // 1
+        public byte ucBCS { get; set; }                 // 1
 
         /// <summary>
         /// These codes share the single ucEvent byte with the ones declared in ELOGS1, so a new

@@ -1584,6 +1584,7 @@ namespace OxyTest
             if (!DeviceItems.Any(item => item.Content.ToString() == _devIP))
             {
                 DeviceItems.Add(new ListBoxItem() { Name = "newDev", Content = _devIP });
+                Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\RenviVia\\DataViewer");
                 using (StreamWriter outputFile = new StreamWriter(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\RenviVia\\DataViewer\\Devices.txt", true))
                 {
                     outputFile.WriteLine(_devIP);
@@ -2092,7 +2093,7 @@ namespace OxyTest
                     item.pumpState = br.ReadByte();
                     item.crc8 = br.ReadByte();
                     item.valid = true;
-                    item.v1000 = true;
+                    item.IsV1000Drive = true;
 
                     //invalid time
                     if (item.timeStamp == 0)
@@ -2466,7 +2467,7 @@ namespace OxyTest
                             itemr2.ucEvent = item.ucEvent;
                             // Serial records: 11 + 10 skipped + 1 + 1 = 23 bytes. The other serial
                             // kinds use 18 + 3 + 1 + 1 = 23.
-                            itemr2.ucP315 = br.ReadBytes(11);
+                            itemr2.SerialNumber = br.ReadBytes(11);
                             br.ReadBytes(10);
                             itemr2.ucPumpState = br.ReadByte();
                             itemr2.ucBCS = br.ReadByte();
@@ -2477,7 +2478,7 @@ namespace OxyTest
                             itemr3.ulIndexNo = item.ulIndexNo;
                             itemr3.ulTime = item.ulTime;
                             itemr3.ucEvent = item.ucEvent;
-                            itemr3.usP312 = br.ReadBytes(18);
+                            itemr3.PartNumber = br.ReadBytes(18);
                             br.ReadBytes(3);
                             itemr3.ucPumpState = br.ReadByte();
                             itemr3.ucBCS = br.ReadByte();
@@ -2488,7 +2489,7 @@ namespace OxyTest
                             itemr4.ulIndexNo = item.ulIndexNo;
                             itemr4.ulTime = item.ulTime;
                             itemr4.ucEvent = item.ucEvent;
-                            itemr4.usP355 = br.ReadBytes(18);
+                            itemr4.SerialNumberBytes = br.ReadBytes(18);
                             br.ReadBytes(3);
                             itemr4.ucPumpState = br.ReadByte();
                             itemr4.ucBCS = br.ReadByte();
@@ -2654,7 +2655,7 @@ namespace OxyTest
                 freq.BrokenLineStyle = LineStyle.Dash;
                 freq.YAxisKey = "fAx";
                 freq.Color = OxyColors.Red;
-                freq.Smooth = false;
+                freq.InterpolationAlgorithm = null;
 
                 voltage = new LineSeries();
                 voltage.Title = "Voltage";
@@ -2724,7 +2725,7 @@ namespace OxyTest
                 dryFreq.BrokenLineStyle = LineStyle.Dash;
                 dryFreq.YAxisKey = "fAx";
                 dryFreq.Color = OxyColor.FromRgb(108, 208, 113);
-                dryFreq.Smooth = false;
+                dryFreq.InterpolationAlgorithm = null;
 
                 ruFreq = new LineSeries();
                 ruFreq.Title = "Ruvac Frequency";
@@ -2733,7 +2734,7 @@ namespace OxyTest
                 ruFreq.BrokenLineStyle = LineStyle.Dash;
                 ruFreq.YAxisKey = "fAx";
                 ruFreq.Color = fromCssColor("#A7E3AA");
-                ruFreq.Smooth = false;
+                ruFreq.InterpolationAlgorithm = null;
 
                 dryCurrent = new LineSeries();
                 dryCurrent.Title = "Dryvac Current";
@@ -3613,7 +3614,7 @@ namespace OxyTest
             // attached more than once.
             foreach(Series s in _plot.Series)
             {
-                (s as LineSeries).Smooth = false;
+                (s as LineSeries).InterpolationAlgorithm = null;
                 (s as LineSeries).CanTrackerInterpolatePoints = false;
                 s.MouseDown += freq_MouseDown;
             }
@@ -3790,5 +3791,25 @@ namespace OxyTest
         public event PropertyChangedEventHandler PropertyChanged;
     }
 
+    /// <summary>
+    /// The main window. Its DataContext, an OxyData, is created in the XAML.
+    /// </summary>
+    public partial class OxyTestMain : Window
+    {
+        public OxyTestMain()
+        {
+            InitializeComponent();
+        }
 
+        /// <summary>
+        /// A double-click on a row of either list shows the chart around the selected
+        /// operating-log row, which needs an operating log.
+        /// </summary>
+        private void LogRow_MouseDoubleClick(object sender, MouseButtonEventArgs e)
+        {
+            OxyData data = (OxyData)DataContext;
+            if (data.LogList.Count > 0)
+                data.switchToGraph();
+        }
+    }
 }
