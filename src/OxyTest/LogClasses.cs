@@ -475,25 +475,25 @@ namespace OxyTest
                             };
 
         /// <summary>
-        /// Returns the text after the first comma of the first entry, in array order, that starts
-        /// with the code's digits. For 3 that is "Bearing,temperature error". Only the prefix is
-        /// tested, so a code must come before any longer code that begins with the same digits, as
-        /// 6 does before 61. v1000 picks the V1000 table and is false unless set.
+        /// Returns the text after the first comma of the entry that starts with the code's digits
+        /// followed by their comma. For 3 that is "Bearing,temperature error", and 22 matches no
+        /// entry even though 221 begins with its digits. v1000 picks the V1000 table and is false
+        /// unless set.
         /// </summary>
         private string getError(ushort p)
         {
             if (v1000)
             {
                 foreach (var err in v1000Errs)
-                { if (err.StartsWith(p.ToString())) return err.Substring(err.IndexOf(',') + 1)+ pumpid; }
+                { if (err.StartsWith(p.ToString() + ",")) return err.Substring(err.IndexOf(',') + 1)+ pumpid; }
 
             }
             else
             { 
             foreach (var err in errs)
-            { if (err.StartsWith(p.ToString())) return err.Substring(err.IndexOf(',') + 1); }
+            { if (err.StartsWith(p.ToString() + ",")) return err.Substring(err.IndexOf(',') + 1); }
             }
-            // Returned when neither table has an entry starting with the code's digits.
+            // Returned when the table has no entry for the code.
             return "No Description available! Contact Fabrikam support.";
         }
 

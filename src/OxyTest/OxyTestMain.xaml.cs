@@ -1778,7 +1778,7 @@ namespace OxyTest
                 {
                     sliderLow = DateTimeAxis.ToDouble(UnixTimeStampToDateTime(Log[_clogSelIndex - 511].timeStamp));
                     sliderHigh = DateTimeAxis.ToDouble(UnixTimeStampToDateTime(Log[_clogSelIndex].timeStamp));
-                } else if (Log.Count - _clogSelIndex >= 511)
+                } else if (Log.Count - _clogSelIndex > 511)
                 {
                     sliderLow = DateTimeAxis.ToDouble(UnixTimeStampToDateTime(Log[_clogSelIndex].timeStamp));
                     sliderHigh = DateTimeAxis.ToDouble(UnixTimeStampToDateTime(Log[_clogSelIndex + 511].timeStamp));

@@ -19,6 +19,15 @@ namespace DataViewer.Tests
             Assert.EndsWith("Err Description: Undervoltage (Uv),alarm WH", v1000.Desc);
         }
 
+        [Theory]
+        [InlineData(22, false)]
+        [InlineData(409, true)]
+        public void PumpErrorMissingFromTheTableHasNoDescription(ushort code, bool v1000)
+        {
+            ELOG error = new ELOG { ucEvent = 2, usParameterNo = code, v1000 = v1000 };
+            Assert.EndsWith("Err Description: " + NoDescription, error.Desc);
+        }
+
         [Fact]
         public void ClockChangeShowsBothTimes()
         {
