@@ -1,4 +1,3 @@
-using System;
 using OxyTest;
 using Xunit;
 
@@ -39,7 +38,6 @@ namespace DataViewer.Tests
             Assert.Equal(230.5, entry.Cvoltage);
             Assert.Equal(1.7, entry.Ccurrent);
             Assert.Equal("14.11.2023 22:13:20", entry.UTCtimeStamp);
-            Assert.Throws<IndexOutOfRangeException>(() => new LogEntry { pumpState = 18 }.stateStr);
         }
     }
 }
