@@ -234,6 +234,7 @@ namespace OxyTest
                 {
                     valid = false;
                 }
+                response.Close();
                 if (valid)
                 {
                     new Task(() =>

@@ -43,6 +43,7 @@ namespace SYDERA {
                 UdpClient udpC = new UdpClient();
                 udpC.EnableBroadcast = true;
                 udpS = new Socket(SocketType.Dgram, ProtocolType.Udp);
+                udpC.Client.Close();
                 udpC.Client = udpS;
                 // ReuseAddress and ExclusiveAddressUse=false let several sockets, and other
                 // programs, share port 1338.
@@ -123,15 +124,23 @@ namespace SYDERA {
                 throw new Exception("Sydera80 Discovery: receive function not set!");
             }
 
-            try {
-                foreach (UdpClient udpC in udpCs) {
+            foreach (UdpClient udpC in udpCs) {
+                // One interface that fails to send does not keep the packet from the others.
+                try {
                     // Sends only the first 46 of the 60 bytes: header, id, ip, subnet, dhcp, mac
                     // and serial fill 30, plus the first 16 version bytes.
                     udpC.Send(toBytes(), 46, broadcast);
                 }
-            }
 
-            catch {
+                catch {
+                }
+            }
+        }
+
+        public void Close() {
+
+            foreach (UdpClient udpC in udpCs) {
+                udpC.Close();
             }
         }
 
@@ -142,6 +151,7 @@ namespace SYDERA {
         /// </summary>
         public void parsePacket(byte[] pack, int pos) {
 
+            v1 = false;
             id = (char)pack[pos++];
 
             ip[0] = pack[pos++];

@@ -34,7 +34,7 @@ namespace DataViewer.Tests
         }
 
         [Fact]
-        public void ShortReplyIsReadAsV1()
+        public void ShortReplyIsReadAsV1UntilAFullReply()
         {
             SyderaDiscovery discovery = new SyderaDiscovery();
             discovery.parsePacket(Reply(false), 5);
@@ -44,6 +44,9 @@ namespace DataViewer.Tests
             Assert.Equal("N/A (V1)", table[2]);
             Assert.Equal("N/A (V1)", table[3]);
             Assert.Equal("123456789", table[8]);
+
+            discovery.parsePacket(Reply(true), 5);
+            Assert.Equal("192.168.1.1", discovery.toTable()[2]);
         }
 
         [Fact]
