@@ -551,7 +551,7 @@ namespace OxyTest
                 switch ((int)ucEvent)
                 {
                     case LOG_EVT_PWRON:
-                        descr = "Pump Power On. ConvType: " + OxyData.getPumpText(usP1_ConvType) + "  PumpType:" + OxyData.getConvText(usP23_PumpType) + Environment.NewLine+
+                        descr = "Pump Power On. ConvType: " + OxyData.getConvText(usP1_ConvType) + "  PumpType:" + OxyData.getPumpText(usP23_PumpType) + Environment.NewLine+
                             "Software Version: ";
                         // The digits of usP2_SoftVer are read as d.dd.dd, so 10203 gives
                         // "1.02.03". A ushort has at most five digits. With fewer, as in 9999,

@@ -1446,14 +1446,14 @@ namespace OxyTest
             StringBuilder sb = new StringBuilder();
             if (!IsV1000)
             {   
-                string str = "<html><head><style>table {  border-collapse: collapse; }   table, th, td { border: 1px solid black;}</style></head><img src=\"" + sfd.SafeFileName.Replace(".htm", ".png") + "\"/><table style=\"width:1280px;\"><thead><tr><th class=\"br timestamp\">Timestamp</th><th class=\"br frequency\">Operating Hours</th><th class=\"br frequency\">Pump State</th><th class=\"br frequency\">Frequency</th><th class=\"br current\">Motor current</th><th class=\"br voltage\">Voltage</th><th class=\"br conv_temp\">Converter Temperature</th><th class=\"br bearing_temp\">Bearing Temperature</th><th class=\"br pressure_1\">Pressure 1</th><th class=\"pressure_2\">Pressure 2</th></tr></thead><tbody>";
+                string str = "<html><head><style>table {  border-collapse: collapse; }   table, th, td { border: 1px solid black;}</style></head><img src=\"" + sfd.SafeFileName.Replace(".htm", ".png") + "\"/><table style=\"width:1280px;\"><thead><tr><th class=\"br timestamp\">Timestamp</th><th class=\"br frequency\">Operating Hours</th><th class=\"br frequency\">Pump State</th><th class=\"br frequency\">Frequency</th><th class=\"br voltage\">Voltage</th><th class=\"br current\">Motor current</th><th class=\"br conv_temp\">Converter Temperature</th><th class=\"br bearing_temp\">Bearing Temperature</th><th class=\"br pressure_1\">Pressure 1</th><th class=\"pressure_2\">Pressure 2</th></tr></thead><tbody>";
                 if (!IsSMART)
                 {
                     sb.AppendLine(str);
                 }
                 else
                 {
-                    str = "<html><head><style>table {  border-collapse: collapse; }   table, th, td { border: 1px solid black;}</style></head><img src=\"" + sfd.SafeFileName.Replace(".htm", ".png") + "\"/><table style=\"width:1280px;\"><thead><tr><th class=\"br timestamp\">Timestamp</th><th class=\"br frequency\">Pump State</th><th class=\"br frequency\">Frequency</th><th class=\"br current\">Motor current</th><th class=\"br voltage\">Voltage</th><th class=\"br conv_temp\">Converter Temperature</th><th class=\"br bearing_temp\">Bearing Temperature</th><th class=\"br pressure_1\">Pressure 1</th><th class=\"pressure_2\">Pressure 2</th><th class=\"br frequency\">Pressure 3 (iX only)</th></tr></thead><tbody>";
+                    str = "<html><head><style>table {  border-collapse: collapse; }   table, th, td { border: 1px solid black;}</style></head><img src=\"" + sfd.SafeFileName.Replace(".htm", ".png") + "\"/><table style=\"width:1280px;\"><thead><tr><th class=\"br timestamp\">Timestamp</th><th class=\"br frequency\">Pump State</th><th class=\"br frequency\">Frequency</th><th class=\"br voltage\">Voltage</th><th class=\"br current\">Motor current</th><th class=\"br conv_temp\">Converter Temperature</th><th class=\"br bearing_temp\">Bearing Temperature</th><th class=\"br pressure_1\">Pressure 1</th><th class=\"pressure_2\">Pressure 2</th><th class=\"br frequency\">Pressure 3 (iX only)</th></tr></thead><tbody>";
                     sb.AppendLine(str);
                 }
                 
@@ -1881,6 +1881,8 @@ namespace OxyTest
 
         private void Wc_DownloadDataCompleted(object sender, DownloadDataCompletedEventArgs e)
         {
+            if (DownloadFailed(e))
+                return;
             logFile = e.Result;
             // Derived entry count: the file length minus a fixed 8187-byte block, divided by the
             // 32-byte record size. For example, a 8187 + 3200 = 11387-byte file gives 100 entries.
@@ -1896,12 +1898,27 @@ namespace OxyTest
 
         private void Wc_DownloadDataCompleted2(object sender, DownloadDataCompletedEventArgs e)
         {
+            if (DownloadFailed(e))
+                return;
             sLogFile = e.Result;
             CreateLogData();
             DownloadText = "Log: " + Log.Count + " Entries" + "   seq. Log: " + sLog.Count + " Entries";
             Mouse.OverrideCursor = null;
             IsButtonGridEnabled = true;
 
+        }
+
+        /// <summary>
+        /// A failed download shows its error and gives the buttons and the cursor back.
+        /// </summary>
+        private bool DownloadFailed(DownloadDataCompletedEventArgs e)
+        {
+            if (e.Error == null)
+                return false;
+            MessageBox.Show("Error downloading log from " + con);
+            Mouse.OverrideCursor = null;
+            IsButtonGridEnabled = true;
+            return true;
         }
 
         private void wc_DownloadProgressChanged2(object sender, DownloadProgressChangedEventArgs e)
@@ -2540,7 +2557,7 @@ namespace OxyTest
                     ELOGS1 sl = sLog[i] as ELOGS1;
                     if (sl.usP1_ConvType != sle1.usP1_ConvType)
                     {
-                        sle1.changedPars += "Converter type changed from " + getPumpText(sl.usP1_ConvType) + " to " + getPumpText(sle1.usP1_ConvType) + " ";
+                        sle1.changedPars += "Converter type changed from " + getConvText(sl.usP1_ConvType) + " to " + getConvText(sle1.usP1_ConvType) + " ";
                     }
                     if (sl.usP2_SoftVer != sle1.usP2_SoftVer)
                     {
@@ -2548,7 +2565,7 @@ namespace OxyTest
                     }
                     if (sl.usP23_PumpType != sle1.usP23_PumpType)
                     {
-                        sle1.changedPars += "Pump type changed from " + getConvText(sl.usP23_PumpType) + " to " + getConvText(sle1.usP23_PumpType) + " ";
+                        sle1.changedPars += "Pump type changed from " + getPumpText(sl.usP23_PumpType) + " to " + getPumpText(sle1.usP23_PumpType) + " ";
                     }
                     if (sl.ucP249_GeneratorMode != sle1.ucP249_GeneratorMode)
                     {
@@ -3127,10 +3144,12 @@ namespace OxyTest
 
             OnPropertyChanged("sliderLow");
             OnPropertyChanged("sliderHigh");            
-            // Handlers are attached on every FillGraph call, and the previous handlers are not
-            // removed first.
+            // Handlers are attached on every FillGraph call. The model outlives the calls, so its
+            // handlers are removed first; the time axis is new each time.
+            _plot.Updating -= _plot_Updated;
             _plot.Updating += _plot_Updated;
             _plot.Axes[0].AxisChanged += OxyData_AxisChanged;
+            ChartModel.MouseUp -= ChartModel_MouseUp;
             ChartModel.MouseUp += ChartModel_MouseUp;
             // PlotMargin and PlotWidth depend on axis sizes measured during rendering. This timer
             // republishes them 100 ms later, once layout has run.

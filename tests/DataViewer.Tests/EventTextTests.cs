@@ -39,8 +39,8 @@ namespace DataViewer.Tests
         [Fact]
         public void SnapshotEventsDescribeThemselves()
         {
-            ELOGS1 powerOn = new ELOGS1 { ucEvent = 0, usP1_ConvType = 136, usP23_PumpType = 1, usP2_SoftVer = 10203 };
-            Assert.Equal("Pump Power On. ConvType: TURBOVAC SL 80         PumpType:TURBOVAC i/iX WR" + Environment.NewLine
+            ELOGS1 powerOn = new ELOGS1 { ucEvent = 0, usP1_ConvType = 1, usP23_PumpType = 136, usP2_SoftVer = 10203 };
+            Assert.Equal("Pump Power On. ConvType: TURBOVAC i/iX WR  PumpType:TURBOVAC SL 80       " + Environment.NewLine
                 + "Software Version: 1.02.03", powerOn.Desc);
             Assert.EndsWith("Software Version: ", new ELOGS1 { ucEvent = 0, usP2_SoftVer = 9999 }.Desc);
 
