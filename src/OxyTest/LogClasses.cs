@@ -105,29 +105,29 @@ namespace OxyTest
             byte[] tbTemp = BitConverter.GetBytes(bTemp);
 
             // The field bytes are 4+4+4+4+8+2+2+2+2+2 = 34, plus one for pumpState, making 35.
-            // That last slot is written at dbg[ctr] after all the copies.
-            byte[] dbg = new byte[tEntryNo.Length + ttimeStamp.Length + tpressure1.Length +
+            // That last slot is written at crcBytes[ctr] after all the copies.
+            byte[] crcBytes = new byte[tEntryNo.Length + ttimeStamp.Length + tpressure1.Length +
                                 tpressure2.Length + toperatingHours.Length + tfrequency.Length +
                                 tvoltage.Length + tcurrent.Length + tcTemp.Length + tbTemp.Length + 1];
 
             int ctr = 0;
 
-            Buffer.BlockCopy(tEntryNo,0,dbg,ctr,    tEntryNo.Length) ;   ctr+= tEntryNo.Length;
-            Buffer.BlockCopy(ttimeStamp, 0, dbg, ctr, ttimeStamp.Length) ; ctr += ttimeStamp.Length;
-            Buffer.BlockCopy(tpressure1, 0, dbg, ctr, tpressure1.Length); ctr += tpressure1.Length;
-            Buffer.BlockCopy(tpressure2, 0, dbg, ctr, tpressure2.Length); ctr += tpressure2.Length;
-            Buffer.BlockCopy(toperatingHours, 0, dbg, ctr, toperatingHours.Length); ctr += toperatingHours.Length;
-            Buffer.BlockCopy(tfrequency, 0, dbg, ctr, tfrequency.Length); ctr += tfrequency.Length;
-            Buffer.BlockCopy(tvoltage, 0, dbg, ctr, tvoltage.Length); ctr += tvoltage.Length;
-            Buffer.BlockCopy(tcurrent, 0, dbg, ctr, tcurrent.Length); ctr += tcurrent.Length;
-            Buffer.BlockCopy(tcTemp, 0, dbg, ctr, tcTemp.Length); ctr += tcTemp.Length;
-            Buffer.BlockCopy(tbTemp, 0, dbg, ctr, tbTemp.Length); ctr += tbTemp.Length;
-            dbg[ctr] = pumpState;
+            Buffer.BlockCopy(tEntryNo,0,crcBytes,ctr,    tEntryNo.Length) ;   ctr+= tEntryNo.Length;
+            Buffer.BlockCopy(ttimeStamp, 0, crcBytes, ctr, ttimeStamp.Length) ; ctr += ttimeStamp.Length;
+            Buffer.BlockCopy(tpressure1, 0, crcBytes, ctr, tpressure1.Length); ctr += tpressure1.Length;
+            Buffer.BlockCopy(tpressure2, 0, crcBytes, ctr, tpressure2.Length); ctr += tpressure2.Length;
+            Buffer.BlockCopy(toperatingHours, 0, crcBytes, ctr, toperatingHours.Length); ctr += toperatingHours.Length;
+            Buffer.BlockCopy(tfrequency, 0, crcBytes, ctr, tfrequency.Length); ctr += tfrequency.Length;
+            Buffer.BlockCopy(tvoltage, 0, crcBytes, ctr, tvoltage.Length); ctr += tvoltage.Length;
+            Buffer.BlockCopy(tcurrent, 0, crcBytes, ctr, tcurrent.Length); ctr += tcurrent.Length;
+            Buffer.BlockCopy(tcTemp, 0, crcBytes, ctr, tcTemp.Length); ctr += tcTemp.Length;
+            Buffer.BlockCopy(tbTemp, 0, crcBytes, ctr, tbTemp.Length); ctr += tbTemp.Length;
+            crcBytes[ctr] = pumpState;
             // A byte accumulator wraps modulo 256 in the default unchecked context, so 0xFF plus
             // 0x02 gives 0x01. The comparison with crc8 depends on that wrap.
             byte sum = 0;
-            for (int x=0; x < dbg.Length;x++)
-                sum+= dbg[x];
+            for (int x=0; x < crcBytes.Length;x++)
+                sum+= crcBytes[x];
             
             return   crc8 == sum;
         }

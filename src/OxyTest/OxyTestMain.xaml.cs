@@ -1457,17 +1457,15 @@ namespace OxyTest
                     sb.AppendLine(str);
                 }
                 
-                // Despite the names, startI is the index of the end-time entry and endI the index
-                // of the start-time entry. The loop writes rows from endI through startI
-                // inclusive.
-                int startI = Log.IndexOf(endl);
-                int endI = Log.IndexOf(startl);
+                // The loop writes rows from startI through endI inclusive.
+                int endI = Log.IndexOf(endl);
+                int startI = Log.IndexOf(startl);
                 int i = 0;
                 foreach (LogEntry l in Log)
                 {
-                    if (i < endI)
+                    if (i < startI)
                     { i++; continue; }
-                    if (i > startI)
+                    if (i > endI)
                         break;
                     else i++;
                     if (!IsSMART)
@@ -1490,14 +1488,14 @@ namespace OxyTest
                 string str = "<html><head><style>table {  border-collapse: collapse; }   table, th, td { border: 1px solid black;}</style></head><img src=\"" + sfd.SafeFileName.Replace(".htm", ".png") + "\"/><table style=\"width:1280px;\"><thead><tr><th class=\"br timestamp\">Timestamp</th><th class=\"br frequency\">Operating Hours</th><th class=\"br frequency\">Pump State</th><th class=\"br frequency\">DV Frequency</th><th class=\"br current\">DV Current</th><th class=\"br voltage\">DV Power</th><th class=\"br conv_temp\">DV Temperature</th><th class=\"br frequency\">WH Frequency</th><th class=\"br current\">WH Current</th><th class=\"br voltage\">WH Power</th><th class=\"br conv_temp\">WH Temperature</th><th class=\"br pressure_1\">Pressure 1</th><th class=\"pressure_2\">Pressure 2</th></tr></thead><tbody>";
                 sb.AppendLine(str);
 
-                int startI = Log.IndexOf(endl);
-                int endI = Log.IndexOf(startl);
+                int endI = Log.IndexOf(endl);
+                int startI = Log.IndexOf(startl);
                 int i = 0;
                 foreach (LogEntry l in Log)
                 {
-                    if (i < endI)
+                    if (i < startI)
                     { i++; continue; }
-                    if (i > startI)
+                    if (i > endI)
                         break;
                     else i++;
 
@@ -1866,11 +1864,11 @@ namespace OxyTest
             ClearData();
             WebClient wc = new WebClient();
             wc.Proxy = null;
-            wc.DownloadProgressChanged += wc_DownloadProgressChanged;
+            wc.DownloadProgressChanged += wc_LogProgressChanged;
             // The operating log (/z200) is fetched first. Its completion handler then fetches the
             // sequential log (/z100), and parsing only starts after both have arrived.
             wc.DownloadDataAsync(new Uri("http://" + con + "/z200"));
-            wc.DownloadDataCompleted += Wc_DownloadDataCompleted;
+            wc.DownloadDataCompleted += Wc_LogDownloadCompleted;
             Mouse.OverrideCursor = Cursors.Wait;
             IsButtonGridEnabled = false;
 
@@ -1879,7 +1877,7 @@ namespace OxyTest
        
         
 
-        private void Wc_DownloadDataCompleted(object sender, DownloadDataCompletedEventArgs e)
+        private void Wc_LogDownloadCompleted(object sender, DownloadDataCompletedEventArgs e)
         {
             if (DownloadFailed(e))
                 return;
@@ -1889,14 +1887,14 @@ namespace OxyTest
             MaxEntries = (logFile.Length - 8187) / 32;
             WebClient wc = new WebClient();
             wc.Proxy = null;
-            wc.DownloadProgressChanged += wc_DownloadProgressChanged2;
+            wc.DownloadProgressChanged += wc_SeqLogProgressChanged;
             wc.DownloadDataAsync(new Uri("http://" + con + "/z100"));
-            wc.DownloadDataCompleted += Wc_DownloadDataCompleted2;
+            wc.DownloadDataCompleted += Wc_SeqLogDownloadCompleted;
             
 
         }
 
-        private void Wc_DownloadDataCompleted2(object sender, DownloadDataCompletedEventArgs e)
+        private void Wc_SeqLogDownloadCompleted(object sender, DownloadDataCompletedEventArgs e)
         {
             if (DownloadFailed(e))
                 return;
@@ -1921,7 +1919,7 @@ namespace OxyTest
             return true;
         }
 
-        private void wc_DownloadProgressChanged2(object sender, DownloadProgressChangedEventArgs e)
+        private void wc_SeqLogProgressChanged(object sender, DownloadProgressChangedEventArgs e)
         {
             // The progress text uses a fixed expected size for the sequential log.
             DownloadText = e.BytesReceived + " / " + "819195";
@@ -3146,8 +3144,8 @@ namespace OxyTest
             OnPropertyChanged("sliderHigh");            
             // Handlers are attached on every FillGraph call. The model outlives the calls, so its
             // handlers are removed first; the time axis is new each time.
-            _plot.Updating -= _plot_Updated;
-            _plot.Updating += _plot_Updated;
+            _plot.Updating -= _plot_Updating;
+            _plot.Updating += _plot_Updating;
             _plot.Axes[0].AxisChanged += OxyData_AxisChanged;
             ChartModel.MouseUp -= ChartModel_MouseUp;
             ChartModel.MouseUp += ChartModel_MouseUp;
@@ -3168,37 +3166,36 @@ namespace OxyTest
         private void fnSetTimeCombo()
         {
             timePoints.Clear();
-            // Despite its name, this variable holds seconds: the tick difference is divided by
-            // TicksPerSecond. A span of 2 days is 172800, which enables "1 Day", "12 Hours" and "1
-            // Hour".
-            Int64 hoursPlotted = (DateTimeAxis.ToDateTime(_plot.Axes[0].AbsoluteMaximum).Ticks - DateTimeAxis.ToDateTime(_plot.Axes[0].AbsoluteMinimum).Ticks) / TimeSpan.TicksPerSecond;
-            if (hoursPlotted > 60*60*24*365 )
+            // The plotted span in seconds. A span of 2 days is 172800, which enables "1 Day", "12
+            // Hours" and "1 Hour".
+            Int64 secondsPlotted = (DateTimeAxis.ToDateTime(_plot.Axes[0].AbsoluteMaximum).Ticks - DateTimeAxis.ToDateTime(_plot.Axes[0].AbsoluteMinimum).Ticks) / TimeSpan.TicksPerSecond;
+            if (secondsPlotted > 60*60*24*365 )
             {
                 timePoints.Add(new ComboBoxItem() { Content = "1 Year" });
             }
-            if (hoursPlotted > 60*60*24*182 )
+            if (secondsPlotted > 60*60*24*182 )
             {
                 timePoints.Add(new ComboBoxItem() { Content = "6 Months" });
             }
             // The "1 Month" option appears once the data covers more than 28 days, while selecting
             // it sets a 31-day range.
-            if (hoursPlotted > 60 * 60 * 24 * 7 * 4)
+            if (secondsPlotted > 60 * 60 * 24 * 7 * 4)
             {
                 timePoints.Add(new ComboBoxItem() { Content = "1 Month" });
             }
-            if (hoursPlotted > 60 * 60 * 24 * 7)
+            if (secondsPlotted > 60 * 60 * 24 * 7)
             {
                 timePoints.Add(new ComboBoxItem() { Content = "1 Week" });
             }
-            if (hoursPlotted > 60 * 60 * 24 )
+            if (secondsPlotted > 60 * 60 * 24 )
             {
                 timePoints.Add(new ComboBoxItem() { Content = "1 Day" });
             }
-            if (hoursPlotted > 60 * 60 * 12 )
+            if (secondsPlotted > 60 * 60 * 12 )
             {
                 timePoints.Add(new ComboBoxItem() { Content = "12 Hours" });
             }
-            if (hoursPlotted > 60 * 60 )
+            if (secondsPlotted > 60 * 60 )
             {
                 timePoints.Add(new ComboBoxItem() { Content = "1 Hour" });
             }
@@ -3234,7 +3231,7 @@ namespace OxyTest
         }
 
         /// <summary>
-        /// Runs once per start. _plot_Updated restarts it after each plot update.
+        /// Runs once per start. _plot_Updating restarts it after each plot update.
         /// </summary>
         private void Dtimer_Tick(object sender, EventArgs e)
         {
@@ -3247,7 +3244,7 @@ namespace OxyTest
         /// <summary>
         /// Every plot update re-publishes the slider values and schedules a margin refresh.
         /// </summary>
-        private void _plot_Updated(object sender, EventArgs e)
+        private void _plot_Updating(object sender, EventArgs e)
         {
             OnPropertyChanged("sliderLow");
             OnPropertyChanged("sliderHigh");
@@ -3360,7 +3357,7 @@ namespace OxyTest
             return 0;
         }
 
-        private void freq_MouseDown(object sender, OxyMouseDownEventArgs e)
+        private void Series_MouseDown(object sender, OxyMouseDownEventArgs e)
         {
             Console.WriteLine("Start " + e.ClickCount);
             if (e.ClickCount == 2)
@@ -3636,14 +3633,14 @@ namespace OxyTest
             {
                 (s as LineSeries).InterpolationAlgorithm = null;
                 (s as LineSeries).CanTrackerInterpolatePoints = false;
-                s.MouseDown += freq_MouseDown;
+                s.MouseDown += Series_MouseDown;
             }
 
             _plot.InvalidatePlot(true);
             OnPropertyChanged("ChartModel");
         }
 
-        private void wc_DownloadProgressChanged(object sender, DownloadProgressChangedEventArgs e)
+        private void wc_LogProgressChanged(object sender, DownloadProgressChangedEventArgs e)
         {
             // The progress text shows received bytes against a fixed expected size for the
             // operating log.
