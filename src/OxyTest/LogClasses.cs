@@ -234,7 +234,7 @@ namespace OxyTest
             get
             {
                 string descr = "";
-                switch ((int)ucEvent)
+                switch (ucEvent)
                 {
                     case LOG_EVT_PERROR:
                         // usParameterNo is the error number looked up in the tables, ulParameter2
@@ -548,7 +548,7 @@ namespace OxyTest
             get
             {
                 string descr = "";
-                switch ((int)ucEvent)
+                switch (ucEvent)
                 {
                     case LOG_EVT_PWRON:
                         descr = "Pump Power On. ConvType: " + OxyData.getConvText(usP1_ConvType) + "  PumpType:" + OxyData.getPumpText(usP23_PumpType) + Environment.NewLine+

@@ -3025,27 +3025,27 @@ namespace OxyTest
                     plast = l.timeStamp;
                     if (!v1000)
                     {
-                        freqp.Add(new DataPoint(DateTimeAxis.ToDouble(UnixTimeStampToDateTime(l.timeStamp)), (double)l.frequency));
+                        freqp.Add(new DataPoint(DateTimeAxis.ToDouble(UnixTimeStampToDateTime(l.timeStamp)), l.frequency));
                         // Current and voltage are stored in tenths. A raw value of 235 is plotted
                         // as 23.5.
                         currp.Add(new DataPoint(DateTimeAxis.ToDouble(UnixTimeStampToDateTime(l.timeStamp)), (double)l.current / 10));
                         voltp.Add(new DataPoint(DateTimeAxis.ToDouble(UnixTimeStampToDateTime(l.timeStamp)), (double)l.voltage / 10));
-                        ctempp.Add(new DataPoint(DateTimeAxis.ToDouble(UnixTimeStampToDateTime(l.timeStamp)), (double)l.cTemp));
-                        btempp.Add(new DataPoint(DateTimeAxis.ToDouble(UnixTimeStampToDateTime(l.timeStamp)), (double)l.bTemp));
+                        ctempp.Add(new DataPoint(DateTimeAxis.ToDouble(UnixTimeStampToDateTime(l.timeStamp)), l.cTemp));
+                        btempp.Add(new DataPoint(DateTimeAxis.ToDouble(UnixTimeStampToDateTime(l.timeStamp)), l.bTemp));
 
                     } else
                     {
                         // V1000 points are shifted one second later than their timestamp. The
                         // pressure points below use the unshifted time.
-                        dryFreqp.Add(new DataPoint(DateTimeAxis.ToDouble(UnixTimeStampToDateTime(l.timeStamp + 1)), (double)l.dryFreq));
-                        dryCurrentp.Add(new DataPoint(DateTimeAxis.ToDouble(UnixTimeStampToDateTime(l.timeStamp + 1)), (double)l.dryCurrent));
-                        dryPowerp.Add(new DataPoint(DateTimeAxis.ToDouble(UnixTimeStampToDateTime(l.timeStamp + 1)), (double)l.dryPower));
-                        dryTempp.Add(new DataPoint(DateTimeAxis.ToDouble(UnixTimeStampToDateTime(l.timeStamp + 1)), (double)l.dryTemp));
-                        ruFreqp.Add(new DataPoint(DateTimeAxis.ToDouble(UnixTimeStampToDateTime(l.timeStamp + 1)), (double)l.ruFreq));
-                        ruCurrentp.Add(new DataPoint(DateTimeAxis.ToDouble(UnixTimeStampToDateTime(l.timeStamp + 1)), (double)l.ruCurrent));
-                        ruPowerp.Add(new DataPoint(DateTimeAxis.ToDouble(UnixTimeStampToDateTime(l.timeStamp + 1)), (double)l.ruPower));
-                        ruTempp.Add(new DataPoint(DateTimeAxis.ToDouble(UnixTimeStampToDateTime(l.timeStamp + 1)), (double)l.ruTemp));
-                        combinedPowerp.Add(new DataPoint(DateTimeAxis.ToDouble(UnixTimeStampToDateTime(l.timeStamp + 1)), (double)l.dryPower+(double)l.ruPower));
+                        dryFreqp.Add(new DataPoint(DateTimeAxis.ToDouble(UnixTimeStampToDateTime(l.timeStamp + 1)), l.dryFreq));
+                        dryCurrentp.Add(new DataPoint(DateTimeAxis.ToDouble(UnixTimeStampToDateTime(l.timeStamp + 1)), l.dryCurrent));
+                        dryPowerp.Add(new DataPoint(DateTimeAxis.ToDouble(UnixTimeStampToDateTime(l.timeStamp + 1)), l.dryPower));
+                        dryTempp.Add(new DataPoint(DateTimeAxis.ToDouble(UnixTimeStampToDateTime(l.timeStamp + 1)), l.dryTemp));
+                        ruFreqp.Add(new DataPoint(DateTimeAxis.ToDouble(UnixTimeStampToDateTime(l.timeStamp + 1)), l.ruFreq));
+                        ruCurrentp.Add(new DataPoint(DateTimeAxis.ToDouble(UnixTimeStampToDateTime(l.timeStamp + 1)), l.ruCurrent));
+                        ruPowerp.Add(new DataPoint(DateTimeAxis.ToDouble(UnixTimeStampToDateTime(l.timeStamp + 1)), l.ruPower));
+                        ruTempp.Add(new DataPoint(DateTimeAxis.ToDouble(UnixTimeStampToDateTime(l.timeStamp + 1)), l.ruTemp));
+                        combinedPowerp.Add(new DataPoint(DateTimeAxis.ToDouble(UnixTimeStampToDateTime(l.timeStamp + 1)), l.dryPower+l.ruPower));
                     }
                     // A zero pressure cannot be shown on the logarithmic axis, so it is plotted as
                     // NaN (a line break).
@@ -3054,21 +3054,21 @@ namespace OxyTest
                         press1p.Add(new DataPoint(DateTimeAxis.ToDouble(UnixTimeStampToDateTime(l.timeStamp)), Double.NaN));
                     }
                     else
-                        press1p.Add(new DataPoint(DateTimeAxis.ToDouble(UnixTimeStampToDateTime(l.timeStamp)), (double)l.pressure1));
+                        press1p.Add(new DataPoint(DateTimeAxis.ToDouble(UnixTimeStampToDateTime(l.timeStamp)), l.pressure1));
 
                     if (l.pressure2 == 0)
                     {
                         press2p.Add(new DataPoint(DateTimeAxis.ToDouble(UnixTimeStampToDateTime(l.timeStamp)), Double.NaN));
                     }
                     else
-                        press2p.Add(new DataPoint(DateTimeAxis.ToDouble(UnixTimeStampToDateTime(l.timeStamp)), (double)l.pressure2));
+                        press2p.Add(new DataPoint(DateTimeAxis.ToDouble(UnixTimeStampToDateTime(l.timeStamp)), l.pressure2));
 
                     if (l.pressure3iX == 0)
                     {
                         press3p.Add(new DataPoint(DateTimeAxis.ToDouble(UnixTimeStampToDateTime(l.timeStamp)), Double.NaN));
                     }
                     else
-                        press3p.Add(new DataPoint(DateTimeAxis.ToDouble(UnixTimeStampToDateTime(l.timeStamp)), (double)l.pressure3iX));
+                        press3p.Add(new DataPoint(DateTimeAxis.ToDouble(UnixTimeStampToDateTime(l.timeStamp)), l.pressure3iX));
 
 
 

@@ -237,17 +237,17 @@ namespace SYDERA {
             islBuf[m++] = (byte)id;
 
             for (int i = 0; i < ip.Length; i++) {
-                islBuf[m++] = (byte)ip[i];
+                islBuf[m++] = ip[i];
             }
 
             for (int i = 0; i < sub.Length; i++) {
-                islBuf[m++] = (byte)sub[i];
+                islBuf[m++] = sub[i];
             }
 
             islBuf[m++] = (byte)dhcp;
 
             for (int i = 0; i < mac.Length; i++) {
-                islBuf[m++] = (byte)mac[i];
+                islBuf[m++] = mac[i];
             }
 
             for (int i = 0; i < ser.Length; i++) {
@@ -259,11 +259,11 @@ namespace SYDERA {
             }
 
             for (int i = 0; i < gateway.Length; i++) {
-                islBuf[m++] = (byte)gateway[i];
+                islBuf[m++] = gateway[i];
             }
 
             for (int i = 0; i < dns.Length; i++) {
-                islBuf[m++] = (byte)dns[i];
+                islBuf[m++] = dns[i];
             }
 
             return islBuf;
