@@ -1512,7 +1512,6 @@ namespace OxyTest
             // The chart is rendered at 1280 by 800 at 96 dpi on a light grey background, matching
             // the 1280 px table width.
             OxyPlot.Wpf.PngExporter.Export(ChartModel, fs, 1280, 800, OxyColor.FromUInt32(0xFFF2F2F2), 96);
-            sb = null;
             fs.Close();
         }
         private RelayCommand _reportCmd;
@@ -1999,8 +1998,6 @@ namespace OxyTest
                         Mouse.OverrideCursor = null;
                         IsButtonGridEnabled = true;
                     }
-                    
-                    tf = null;
                 }
             }
         }
@@ -2017,7 +2014,7 @@ namespace OxyTest
             while (ms.BaseStream.Position != ms.BaseStream.Length || ms.BaseStream.Position < ms.BaseStream.Length - 31)
             {
                 uint entryNo = ms.ReadUInt32();
-                byte[] dt = ms.ReadBytes(28);
+                ms.ReadBytes(28);
                 if (entryNo !=uint.MaxValue)
                 {
                     // Moves the writer back onto the entry-number field of the record just read,
@@ -2058,7 +2055,7 @@ namespace OxyTest
             {
                 entryNo = ms.ReadUInt32();
                 
-                byte[] dt = ms.ReadBytes(28);
+                ms.ReadBytes(28);
                 if (entryNo < last)
                 {
                     last = entryNo;
@@ -2239,9 +2236,6 @@ namespace OxyTest
             expectedNr = FindFirstNr(br, out offset);
 
             br.BaseStream.Position = 4091;
-            uint first = br.ReadUInt32();
-
-            br.BaseStream.Position = 4091;
             Log.Clear();
 
             if (v1000)
@@ -2344,8 +2338,6 @@ namespace OxyTest
                 IsV1000 = false;
             }
             expectedNr = FindFirstNr(br, out offset);
-            br.BaseStream.Position = 4091;
-            uint first = br.ReadUInt32();
             br.BaseStream.Position = 4091;
             sLog.Clear();
 
@@ -2919,77 +2911,63 @@ namespace OxyTest
             }
             uint plast = 0;
 
-            bool changed = false;
-            bool tryGaps = false;
-            if (sLogFile == null)
-            {
-                tryGaps = true;
-            }
-            else
-            {
-                tryGaps = true;
-            } 
             foreach (LogEntry l in Log)
             {
-                if (tryGaps)
+                if (plast == 0)
                 {
-                    if (plast == 0)
+                    plast = l.timeStamp;
+                }
+
+                // A jump of more than 900 s (15 minutes) between valid samples may be a
+                // power-off gap. In that case a NaN point is inserted so OxyPlot breaks the
+                // line instead of drawing a slope across the gap. With an event log present,
+                // checkForGap decides whether to break. Without one, every such jump breaks
+                // the line.
+                if(l.timeStamp - plast > 900)
+                {
+                    uint gr=0;
+
+                    if (sLog != null && sLog.Count > 0)
+                        gr = checkForGap(l.timeStamp);
+                    else
+                        gr=1;
+
+                    if (gr>0)
                     {
-                        plast = l.timeStamp;
-                    }
-
-                    // A jump of more than 900 s (15 minutes) between valid samples may be a
-                    // power-off gap. In that case a NaN point is inserted so OxyPlot breaks the
-                    // line instead of drawing a slope across the gap. With an event log present,
-                    // checkForGap decides whether to break. Without one, every such jump breaks
-                    // the line.
-                    if(l.timeStamp - plast > 900)
-                    {
-                        uint gr=0;
-
-                        if (sLog != null && sLog.Count > 0)
-                            gr = checkForGap(l.timeStamp);
-                        else
-                            gr=1;
-
-                        if (gr>0)
+                        if (!v1000)
                         {
-                            if (!v1000)
-                            {
-                                // The NaN break point is placed one second after the new sample's
-                                // time.
-                                freqp.Add(new DataPoint(DateTimeAxis.ToDouble(UnixTimeStampToDateTime(l.timeStamp + 1)), Double.NaN));
-                                currp.Add(new DataPoint(DateTimeAxis.ToDouble(UnixTimeStampToDateTime(l.timeStamp + 1)), Double.NaN));
-                                voltp.Add(new DataPoint(DateTimeAxis.ToDouble(UnixTimeStampToDateTime(l.timeStamp + 1)), Double.NaN));
-                                ctempp.Add(new DataPoint(DateTimeAxis.ToDouble(UnixTimeStampToDateTime(l.timeStamp + 1)), Double.NaN));
-                                btempp.Add(new DataPoint(DateTimeAxis.ToDouble(UnixTimeStampToDateTime(l.timeStamp + 1)), Double.NaN));
+                            // The NaN break point is placed one second after the new sample's
+                            // time.
+                            freqp.Add(new DataPoint(DateTimeAxis.ToDouble(UnixTimeStampToDateTime(l.timeStamp + 1)), Double.NaN));
+                            currp.Add(new DataPoint(DateTimeAxis.ToDouble(UnixTimeStampToDateTime(l.timeStamp + 1)), Double.NaN));
+                            voltp.Add(new DataPoint(DateTimeAxis.ToDouble(UnixTimeStampToDateTime(l.timeStamp + 1)), Double.NaN));
+                            ctempp.Add(new DataPoint(DateTimeAxis.ToDouble(UnixTimeStampToDateTime(l.timeStamp + 1)), Double.NaN));
+                            btempp.Add(new DataPoint(DateTimeAxis.ToDouble(UnixTimeStampToDateTime(l.timeStamp + 1)), Double.NaN));
 
-                                press1p.Add(new DataPoint(DateTimeAxis.ToDouble(UnixTimeStampToDateTime(l.timeStamp + 1)), Double.NaN));
-                                press2p.Add(new DataPoint(DateTimeAxis.ToDouble(UnixTimeStampToDateTime(l.timeStamp + 1)), Double.NaN));
-                                press3p.Add(new DataPoint(DateTimeAxis.ToDouble(UnixTimeStampToDateTime(l.timeStamp + 1)), Double.NaN));
-                            }
-                            else
-                            {
-                                dryFreqp.Add(new DataPoint(DateTimeAxis.ToDouble(UnixTimeStampToDateTime(l.timeStamp + 1)), Double.NaN));
-                                dryCurrentp.Add(new DataPoint(DateTimeAxis.ToDouble(UnixTimeStampToDateTime(l.timeStamp + 1)), Double.NaN));
-                                dryPowerp.Add(new DataPoint(DateTimeAxis.ToDouble(UnixTimeStampToDateTime(l.timeStamp + 1)), Double.NaN));
-                                dryTempp.Add(new DataPoint(DateTimeAxis.ToDouble(UnixTimeStampToDateTime(l.timeStamp + 1)), Double.NaN));
-                                ruFreqp.Add(new DataPoint(DateTimeAxis.ToDouble(UnixTimeStampToDateTime(l.timeStamp + 1)), Double.NaN));
-                                ruCurrentp.Add(new DataPoint(DateTimeAxis.ToDouble(UnixTimeStampToDateTime(l.timeStamp + 1)), Double.NaN));
-                                ruPowerp.Add(new DataPoint(DateTimeAxis.ToDouble(UnixTimeStampToDateTime(l.timeStamp + 1)), Double.NaN));
-                                ruTempp.Add(new DataPoint(DateTimeAxis.ToDouble(UnixTimeStampToDateTime(l.timeStamp + 1)), Double.NaN));
-                                combinedPowerp.Add(new DataPoint(DateTimeAxis.ToDouble(UnixTimeStampToDateTime(l.timeStamp + 1)), Double.NaN));
-                                press1p.Add(new DataPoint(DateTimeAxis.ToDouble(UnixTimeStampToDateTime(l.timeStamp + 1)), Double.NaN));
-                                press2p.Add(new DataPoint(DateTimeAxis.ToDouble(UnixTimeStampToDateTime(l.timeStamp + 1)), Double.NaN));
-
-                            }
-                            gr = 0;
+                            press1p.Add(new DataPoint(DateTimeAxis.ToDouble(UnixTimeStampToDateTime(l.timeStamp + 1)), Double.NaN));
+                            press2p.Add(new DataPoint(DateTimeAxis.ToDouble(UnixTimeStampToDateTime(l.timeStamp + 1)), Double.NaN));
+                            press3p.Add(new DataPoint(DateTimeAxis.ToDouble(UnixTimeStampToDateTime(l.timeStamp + 1)), Double.NaN));
                         }
+                        else
+                        {
+                            dryFreqp.Add(new DataPoint(DateTimeAxis.ToDouble(UnixTimeStampToDateTime(l.timeStamp + 1)), Double.NaN));
+                            dryCurrentp.Add(new DataPoint(DateTimeAxis.ToDouble(UnixTimeStampToDateTime(l.timeStamp + 1)), Double.NaN));
+                            dryPowerp.Add(new DataPoint(DateTimeAxis.ToDouble(UnixTimeStampToDateTime(l.timeStamp + 1)), Double.NaN));
+                            dryTempp.Add(new DataPoint(DateTimeAxis.ToDouble(UnixTimeStampToDateTime(l.timeStamp + 1)), Double.NaN));
+                            ruFreqp.Add(new DataPoint(DateTimeAxis.ToDouble(UnixTimeStampToDateTime(l.timeStamp + 1)), Double.NaN));
+                            ruCurrentp.Add(new DataPoint(DateTimeAxis.ToDouble(UnixTimeStampToDateTime(l.timeStamp + 1)), Double.NaN));
+                            ruPowerp.Add(new DataPoint(DateTimeAxis.ToDouble(UnixTimeStampToDateTime(l.timeStamp + 1)), Double.NaN));
+                            ruTempp.Add(new DataPoint(DateTimeAxis.ToDouble(UnixTimeStampToDateTime(l.timeStamp + 1)), Double.NaN));
+                            combinedPowerp.Add(new DataPoint(DateTimeAxis.ToDouble(UnixTimeStampToDateTime(l.timeStamp + 1)), Double.NaN));
+                            press1p.Add(new DataPoint(DateTimeAxis.ToDouble(UnixTimeStampToDateTime(l.timeStamp + 1)), Double.NaN));
+                            press2p.Add(new DataPoint(DateTimeAxis.ToDouble(UnixTimeStampToDateTime(l.timeStamp + 1)), Double.NaN));
 
-
+                        }
                     }
+
 
                 }
+
                 // Invalid entries add a NaN point to every series of both layouts, so the lines
                 // break around them. The standard series use the last valid time + 1. The V1000
                 // series use the entry's own time + 1, which readLogEntry set to last + 1 for
@@ -3105,29 +3083,25 @@ namespace OxyTest
             }
 
 
-            if (!changed)
+            if (Log.Count > 1)
             {
-                if (Log.Count > 1)
-                {
-                    _plot.Axes[0].AbsoluteMinimum = Math.Min(DateTimeAxis.ToDouble(UnixTimeStampToDateTime(Log[0].timeStamp)),
-                    DateTimeAxis.ToDouble(UnixTimeStampToDateTime(Log[Log.Count - 1].timeStamp)));
-                    _plot.Axes[0].AbsoluteMaximum = Math.Max(DateTimeAxis.ToDouble(UnixTimeStampToDateTime(Log[0].timeStamp)),
-                    DateTimeAxis.ToDouble(UnixTimeStampToDateTime(Log[Log.Count - 1].timeStamp)));
-                    // The slider limits and positions are set from the axis bounds in DateTimeAxis
-                    // day units.
-                    sliderMax = sliderHigh = _plot.Axes[0].AbsoluteMaximum;
-                }
-                else
-                {
-                    // With a single entry, the time axis is given a one-second span so the minimum
-                    // and maximum differ.
-                    _plot.Axes[0].AbsoluteMinimum = DateTimeAxis.ToDouble(UnixTimeStampToDateTime(Log[0].timeStamp));
-                    _plot.Axes[0].AbsoluteMaximum = DateTimeAxis.ToDouble(UnixTimeStampToDateTime(Log[0].timeStamp + 1));
-                    sliderMax = sliderHigh = _plot.Axes[0].AbsoluteMaximum;
-                }
-                sliderMin = sliderLow = _plot.Axes[0].AbsoluteMinimum;
-                changed = true;
+                _plot.Axes[0].AbsoluteMinimum = Math.Min(DateTimeAxis.ToDouble(UnixTimeStampToDateTime(Log[0].timeStamp)),
+                DateTimeAxis.ToDouble(UnixTimeStampToDateTime(Log[Log.Count - 1].timeStamp)));
+                _plot.Axes[0].AbsoluteMaximum = Math.Max(DateTimeAxis.ToDouble(UnixTimeStampToDateTime(Log[0].timeStamp)),
+                DateTimeAxis.ToDouble(UnixTimeStampToDateTime(Log[Log.Count - 1].timeStamp)));
+                // The slider limits and positions are set from the axis bounds in DateTimeAxis
+                // day units.
+                sliderMax = sliderHigh = _plot.Axes[0].AbsoluteMaximum;
             }
+            else
+            {
+                // With a single entry, the time axis is given a one-second span so the minimum
+                // and maximum differ.
+                _plot.Axes[0].AbsoluteMinimum = DateTimeAxis.ToDouble(UnixTimeStampToDateTime(Log[0].timeStamp));
+                _plot.Axes[0].AbsoluteMaximum = DateTimeAxis.ToDouble(UnixTimeStampToDateTime(Log[0].timeStamp + 1));
+                sliderMax = sliderHigh = _plot.Axes[0].AbsoluteMaximum;
+            }
+            sliderMin = sliderLow = _plot.Axes[0].AbsoluteMinimum;
             fnSetTimeCombo();
 
             UpdateGraph(IsV1000);
@@ -3656,7 +3630,7 @@ namespace OxyTest
                 webstr = wc.DownloadString("http://" + con + "/!getPump");
                 _connected = true;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 _connected = false;
             }
@@ -3716,7 +3690,7 @@ namespace OxyTest
                                         
                     _connected = true;
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                     MessageBox.Show("Error connecting to " + con);
                     _connected = false;

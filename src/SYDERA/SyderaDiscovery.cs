@@ -17,7 +17,6 @@ namespace SYDERA {
         
         int sockCnt;
         List<UdpClient> udpCs;
-        Socket udpS;
         public int dhcp;
         bool v1;
         public short bcc;
@@ -42,9 +41,8 @@ namespace SYDERA {
             foreach (IPAddress i in getIPV4IPs()) {
                 UdpClient udpC = new UdpClient();
                 udpC.EnableBroadcast = true;
-                udpS = new Socket(SocketType.Dgram, ProtocolType.Udp);
                 udpC.Client.Close();
-                udpC.Client = udpS;
+                udpC.Client = new Socket(SocketType.Dgram, ProtocolType.Udp);
                 // ReuseAddress and ExclusiveAddressUse=false let several sockets, and other
                 // programs, share port 1338.
                 udpC.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
