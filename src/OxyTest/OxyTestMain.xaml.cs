@@ -3251,11 +3251,11 @@ namespace OxyTest
             List<int> gaps = new List<int>();
             for (int i = 0; i < sLog.Count; i++)
             {
-                if (lastl == 0 && sLog[i].ucEvent == 0)
+                if (lastl == 0 && sLog[i].ucEvent == LOG_EVT_PWRON)
                 {
                     lastl = sLog[i].ulTime;
                 }
-                else if (last == 0 && sLog[i].ucEvent == 0)
+                else if (last == 0 && sLog[i].ucEvent == LOG_EVT_PWRON)
                 {
                     last = sLog[i].ulTime;
                     if (last - lastl > 30)
@@ -3289,7 +3289,7 @@ namespace OxyTest
                 {
                     if(sLog[i].ulTime<=l)
                     {
-                        if (sLog[i].ucEvent == 0)
+                        if (sLog[i].ucEvent == LOG_EVT_PWRON)
                         {
                             last = sLog[i].ulTime;
                             lastl = (uint)i;
@@ -3307,7 +3307,7 @@ namespace OxyTest
                 {
                     if (sLog[i].ulTime < last)
                     {
-                        if (sLog[i].ucEvent == 0)
+                        if (sLog[i].ucEvent == LOG_EVT_PWRON)
                         {
                             lastl = sLog[i].ulTime;
                             break;
